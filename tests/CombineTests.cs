@@ -1,0 +1,59 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class CombineTests : SceneTest
+{
+    static MeshRenderer Child(Transform parent, Vector3 localPosition, Mesh mesh, params Material[] materials)
+    {
+        var filter = Spawn<MeshFilter>("Part", f => f.sharedMesh = mesh, parent);
+        filter.transform.localPosition = localPosition;
+        var renderer = filter.gameObject.AddComponent<MeshRenderer>();
+        renderer.sharedMaterials = materials;
+        return renderer;
+    }
+
+    [Fact]
+    public void Children_sharing_a_material_become_one_mesh_on_the_parent()
+    {
+        var root = new GameObject("Debris");
+        root.transform.position = new Vector3(10, 0, 0);
+        var material = new Material(Shader.Find("Standard"));
+        var a = Child(root.transform, new Vector3(1, 0, 0), Quad(new[] { 0, 1, 2 }), material);
+        var b = Child(root.transform, new Vector3(0, 2, 0), Quad(new[] { 0, 2, 3 }), material);
+        b.transform.localRotation = Quaternion.Euler(0, 90, 0);
+        root.AddComponent<CombineChildren>();
+
+        Host.Frame(1f / 30f);
+
+        var mesh = root.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(8, mesh.vertexCount);
+        Near(new Vector3(1, 0, 0), mesh.vertices[0]);
+        Near(new Vector3(0, 2, -1), mesh.vertices[5]);
+        Near(Vector3.right, mesh.normals[4]);
+        Assert.Equal(new[] { 0, 1, 2, 4, 6, 7 }, mesh.triangles);
+        Assert.Equal(new Vector2(1, 1), mesh.uv[6]);
+        Assert.Same(material, root.GetComponent<Renderer>().sharedMaterial);
+        Assert.False(a.enabled || b.enabled);
+    }
+
+    [Fact]
+    public void Two_materials_give_two_combined_children()
+    {
+        var root = new GameObject("Debris");
+        Material first = new Material(Shader.Find("A")), second = new Material(Shader.Find("B"));
+        Child(root.transform, Vector3.zero, Quad(new[] { 0, 1, 2 }, new[] { 0, 2, 3 }), first, second);
+        Child(root.transform, new Vector3(0, 0, 5), Quad(new[] { 1, 2, 3 }), first);
+        root.AddComponent<CombineChildren>();
+
+        Host.Frame(1f / 30f);
+
+        var combined = root.GetComponentsInChildren<MeshFilter>().Where(f => f.name == "Combined mesh").ToArray();
+        Assert.Equal(2, combined.Length);
+        Mesh MeshOf(Material m) => combined.Single(f => f.GetComponent<Renderer>().sharedMaterial == m).sharedMesh;
+        Assert.Equal(new[] { 0, 1, 2, 5, 6, 7 }, MeshOf(first).triangles);
+        Near(new Vector3(0, 0, 5), MeshOf(first).vertices[4]);
+        Assert.Equal(new[] { 0, 2, 3 }, MeshOf(second).triangles);
+        Assert.Null(root.GetComponent<MeshFilter>());
+    }
+}

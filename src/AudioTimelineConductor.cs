@@ -183,9 +183,9 @@ public class AudioTimelineConductor : MonoBehaviour
                 if (u >= 1f) tw.completed = true;
                 _tweens[i] = tw;
             }
-            else if (!tw.started && songTime > tEnd)
+            else if (songTime > tEnd)
             {
-                // Tween window was skipped: finish it instantly
+                // Tween window was skipped or ended between frames: finish it instantly
                 try { tw.onValue?.Invoke(tw.curve.Evaluate(1)); } catch (Exception ex) { Debug.LogException(ex); }
                 tw.started = true; tw.completed = true; _tweens[i] = tw;
             }

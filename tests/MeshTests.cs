@@ -1,8 +1,10 @@
 using System.Linq;
+using Unity.Mathematics;
+using UnityEngine.Splines;
 using UnityEngine;
 using Xunit;
 
-public class CombineTests : SceneTest
+public class MeshTests : SceneTest
 {
     static MeshRenderer Child(Transform parent, Vector3 localPosition, Mesh mesh, params Material[] materials)
     {
@@ -55,5 +57,39 @@ public class CombineTests : SceneTest
         Near(new Vector3(0, 0, 5), MeshOf(first).vertices[4]);
         Assert.Equal(new[] { 0, 2, 3 }, MeshOf(second).triangles);
         Assert.Null(root.GetComponent<MeshFilter>());
+    }
+
+    [Fact]
+    public void The_tube_rings_the_spline_at_its_radius_and_caps_add_two_centres()
+    {
+        var tube = Spawn<SplineTube>("Tunnel", t =>
+        {
+            t.spline = t.gameObject.AddComponent<SplineContainer>();
+            t.spline.Spline = new Spline(new[] { new float3(0, 0, 0), new float3(0, 0, 10) });
+            t.pathSegments = 4;
+            t.radialSegments = 8;
+            t.radius = 2f;
+        });
+        var mesh = tube.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(5 * 8, mesh.vertexCount);
+        Assert.Equal(4 * 8 * 6, mesh.triangles.Length);
+        Assert.All(mesh.vertices, v => Assert.Equal(2f, (float)System.Math.Sqrt(v.x * v.x + v.y * v.y), 4));
+        Assert.Equal(new[] { 0f, 2.5f, 5f, 7.5f, 10f }, mesh.vertices.Select(v => (float)System.Math.Round(v.z, 3)).Distinct());
+        Assert.Same(mesh, tube.GetComponent<MeshCollider>().sharedMesh);
+
+        tube.capEnds = true;
+        tube.Rebuild();
+        Assert.Equal(5 * 8 + 2, mesh.vertexCount);
+        Near(new Vector3(0, 0, 10), mesh.vertices[^1]);
+        Assert.Equal((4 * 8 * 6) + 2 * 8 * 3, mesh.triangles.Length);
+    }
+
+    [Fact]
+    public void A_tube_without_a_spline_is_left_untouched()
+    {
+        var tube = Spawn<SplineTube>("Tunnel");
+        tube.Rebuild();
+        Assert.Null(tube.GetComponent<MeshFilter>().sharedMesh);
+        Assert.Null(tube.GetComponent<MeshCollider>());
     }
 }

@@ -78,6 +78,7 @@ public static class Program
         SpiralConvergence spiral = pair.AddComponent<SpiralConvergence>();
         spiral.objectA = Make("Pair A", pair.transform).transform;
         spiral.objectB = Make("Pair B", pair.transform).transform;
+        spiral.objectA.localScale = spiral.objectB.localScale = Vector3.one * 0.2f;
 
         GameObject debris = Make("Debris", part1.transform);
         Material debrisMaterial = new Material(Shader.Find("Standard")) { name = "Debris" };

@@ -18,11 +18,8 @@ namespace UnityEngine
         /// One id per property name.
         public static int PropertyToID(string name)
         {
-            lock (ids)
-            {
-                if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
-                return id;
-            }
+            if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
+            return id;
         }
 
         public static Shader Find(string name) => new Shader { name = name };
@@ -37,7 +34,6 @@ namespace UnityEngine
         internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
 
         public bool isEmpty => values.Count == 0;
-        public void Clear() => values.Clear();
         public void SetFloat(string name, float value) => values[Shader.PropertyToID(name)] = value;
         public void SetFloat(int id, float value) => values[id] = value;
         public void SetColor(string name, Color value) => values[Shader.PropertyToID(name)] = value;
@@ -48,7 +44,6 @@ namespace UnityEngine
         public float GetFloat(int id) => values.TryGetValue(id, out var v) && v is float f ? f : 0f;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int id) => values.TryGetValue(id, out var v) && v is Color c ? c : default;
-        public Texture GetTexture(int id) => values.TryGetValue(id, out var v) ? v as Texture : null;
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {
@@ -224,7 +219,7 @@ namespace UnityEngine
 
     public class Animation : Behaviour { }
 
-    public enum RigidbodyConstraints { None = 0, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
+    public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
 
     public class Rigidbody : Component
     {
@@ -238,12 +233,10 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
-        public float length => (float)samples / frequency;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     public static class AudioSettings
@@ -284,7 +277,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour

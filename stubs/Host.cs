@@ -76,7 +76,7 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public enum KeyCode { None = 0, Space = 32, Escape = 27 }
+    public enum KeyCode { None = 0, Space = 32 }
 
     public static class Input
     {

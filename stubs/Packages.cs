@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 
     public abstract class VolumeParameter
     {
@@ -99,7 +99,7 @@ namespace TMPro
 {
     public class TMP_FontAsset : ScriptableObject { }
 
-    public enum TextAlignmentOptions { Left = 513, Center = 514, Right = 516 }
+    public enum TextAlignmentOptions { Left = 513, Center = 514 }
 
     public struct VertexGradient
     {

@@ -24,6 +24,7 @@ public class MeshTests : SceneTest
         var a = Child(root.transform, new Vector3(1, 0, 0), Quad(new[] { 0, 1, 2 }), material);
         var b = Child(root.transform, new Vector3(0, 2, 0), Quad(new[] { 0, 2, 3 }), material);
         b.transform.localRotation = Quaternion.Euler(0, 90, 0);
+        Child(root.transform, Vector3.zero, Quad(new[] { 0, 1, 2 }), material).enabled = false;
         root.AddComponent<CombineChildren>();
 
         Host.Frame(1f / 30f);

@@ -1,6 +1,6 @@
-// A stand-in for the Unity packages that the show's scripts use (URP volumes, UI, TextMeshPro,
-// Cinemachine, Splines, Mathematics), not their own code: the types keep the values written to them
-// and draw nothing; splines evaluate a smooth curve through their knots.
+// A stand-in for the Unity engine (not Unity's own code): the Unity packages that the show's scripts use
+// (URP volumes, UI, TextMeshPro, Cinemachine, Splines, Mathematics). The types keep the values
+// written to them and draw nothing; splines evaluate a smooth curve through their knots.
 using System;
 using System.Collections.Generic;
 using System.Linq;

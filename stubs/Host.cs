@@ -55,17 +55,22 @@ namespace UnityEngine
             var behaviours = Object.FindObjectsOfType<MonoBehaviour>();
             foreach (var mb in behaviours)
                 if (!mb.started && mb.isActiveAndEnabled && !mb.destroyed) { mb.started = true; mb.Message("Start"); }
-            foreach (var mb in behaviours)
-                if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) mb.Message("Update");
+            Send(behaviours, "Update");
             foreach (var co in coroutines.ToArray())
                 if (!co.owner.destroyed) co.Resume();
             coroutines.RemoveAll(co => co.done || co.owner.destroyed);
-            foreach (var mb in behaviours)
-                if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) mb.Message("LateUpdate");
+            Send(behaviours, "LateUpdate");
 
             foreach (var obj in pendingDestroys.ToArray()) Object.DestroyImmediate(obj);
             pendingDestroys.Clear();
             keysDown.Clear();
+        }
+
+        // A per-frame message reaches the started behaviours that are still enabled and active.
+        static void Send(MonoBehaviour[] behaviours, string message)
+        {
+            foreach (var mb in behaviours)
+                if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) mb.Message(message);
         }
     }
 

@@ -658,8 +658,9 @@ public class SceneImplodeExplode : MonoBehaviour
         if (!affectMainCamera || _cam == null) return;
 
         // Normalize to 0..1 within this phase
-        // (Phases pass u_implode [0..1] and u_explode [0..1] currently.)
-        float path = cameraPathCurve.Evaluate(Mathf.Clamp01(uPhase));
+        // (Phases pass u_implode [0..1] and u_explode [0..1] currently.) The explode phase runs
+        // the path backwards, from the peak to the start.
+        float path = cameraPathCurve.Evaluate(Mathf.Clamp01(implodePhase ? uPhase : 1f - uPhase));
 
         // Towards focal: move a bit toward focal and then back out again (loop in phase window)
         // Compute a midpath target offset along the line from start to focal.
@@ -672,7 +673,7 @@ public class SceneImplodeExplode : MonoBehaviour
         // Example: a distance of 10 with an offset of 0.5 gives a peak 9.5 along the line.
         Vector3 peakPos = _camStartPos + dir * Mathf.Max(0f, dist - cameraPeakOffset);
 
-        // Base position lerping toward peak then back to start for 'implode' and from peak back to start for 'explode'
+        // Base position lerping from start toward peak for 'implode' and from peak back to start for 'explode'
         Vector3 pos = Vector3.Lerp(_camStartPos, peakPos, path);
 
         // Orientation: aim towards focal, roll around forward path a bit

@@ -31,10 +31,18 @@ public class ImplodeTests : SceneTest
         Assert.Contains(Object.FindObjectsOfType<Volume>(), v => v.name.StartsWith("[Temp]"));
         Assert.NotEqual(new Vector3(0, 0, -10), camera.transform.position);
 
-        // Thrown out past the start by explodeOvershoot plus up to explodeRandomness, then settled.
-        float farthest = 0f;
-        for (int i = 0; i < 40; i++, Host.Frame(0.05f)) farthest = Mathf.Max(farthest, rock.transform.position.x - 4f);
+        // Thrown out past the start by explodeOvershoot plus up to explodeRandomness, then settled;
+        // the camera goes back from its peak without a jump.
+        float farthest = 0f, cameraStep = 0f;
+        for (int i = 0; i < 40; i++)
+        {
+            var before = camera.transform.position;
+            Host.Frame(0.05f);
+            farthest = Mathf.Max(farthest, rock.transform.position.x - 4f);
+            cameraStep = Mathf.Max(cameraStep, (camera.transform.position - before).magnitude);
+        }
         Assert.InRange(farthest, 0.49f, 0.86f);
+        Assert.InRange(cameraStep, 0.1f, 1f);
 
         Host.Run(0.5f, 0.05f);
         Near(new Vector3(4, 0, 0), rock.transform.position);

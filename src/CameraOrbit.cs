@@ -35,9 +35,9 @@ public class CameraOrbit : MonoBehaviour
 
         Vector3 angles = transform.eulerAngles;
         // Seeds the orbit from the current rotation so the camera does not jump on the first
-        // frame.
+        // frame. The pitch is seeded as a signed angle, so a camera that looks up stays so.
         x = angles.y;
-        y = angles.x;
+        y = angles.x > 180f ? angles.x - 360f : angles.x;
     }
 
     void LateUpdate()

@@ -42,11 +42,12 @@ public class MotionTests : SceneTest
     {
         var target = new GameObject("Target").transform;
         target.position = new Vector3(0, 1, 0);
-        var orbit = Spawn<CameraOrbit>("Camera", o => o.target = target);
+        var orbit = Spawn<CameraOrbit>("Camera", o => { o.target = target; o.transform.rotation = Quaternion.Euler(-10, 0, 0); });
         Host.SetAxis("Mouse X", 1f);
         Host.Frame(0.1f);
         Assert.Equal(10f, Vector3.Distance(orbit.transform.position, target.position), 3);
         Assert.Equal(12f, orbit.transform.eulerAngles.y, 3);
+        Assert.Equal(350f, orbit.transform.eulerAngles.x, 3);
 
         Host.SetAxis("Mouse X", 0f);
         Host.SetAxis("Mouse Y", 10f);

@@ -43,13 +43,9 @@ public class SpaceIrruptionsController : MonoBehaviour
         rend.GetPropertyBlock(mpb);
 
 
-        // Amplitude drives both values every frame, so inspector values for intensity and
-        // nintensity are overwritten. The nebula stays at 0 until the amplitude passes about
-        // 0.067.
-        intensity = Mathf.Clamp(1f + MusicController.I.GetCurrentAmp() * 3, 0, 5);
-        nintensity = Mathf.Clamp(-0.2f + MusicController.I.GetCurrentAmp() * 3, 0, 5);
-        // Between 56 and 58 s the values are pulled toward steeper amplitude curves. The step
-        // Time.deltaTime / 0.3 is roughly a 0.3 s settle and is clamped to 1 on long frames.
+        // Between 56 and 58 s the values are pulled from the previous frame's values toward
+        // steeper amplitude curves. The step Time.deltaTime / 0.3 is roughly a 0.3 s settle and
+        // is clamped to 1 on long frames.
         if (MusicController.GetTime() > 56 && MusicController.GetTime() < 58)
         {
             float debugIrrup = Mathf.Clamp(0.5f + MusicController.I.GetCurrentAmp() * 6, 0, 5);
@@ -60,6 +56,14 @@ public class SpaceIrruptionsController : MonoBehaviour
             intensity = Mathf.Lerp(intensity, debugIrrup, Time.deltaTime / 0.3f);
 
             nintensity = Mathf.Lerp(nintensity, debugNirrup, Time.deltaTime / 0.3f);
+        }
+        else
+        {
+            // Outside that window amplitude drives both values every frame, so inspector values
+            // for intensity and nintensity are overwritten. The nebula stays at 0 until the
+            // amplitude passes about 0.067.
+            intensity = Mathf.Clamp(1f + MusicController.I.GetCurrentAmp() * 3, 0, 5);
+            nintensity = Mathf.Clamp(-0.2f + MusicController.I.GetCurrentAmp() * 3, 0, 5);
         }
 
         if (!mat) return;

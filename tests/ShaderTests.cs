@@ -36,11 +36,17 @@ public class ShaderTests : SceneTest
         Assert.Equal(-0.2f + amp * 3, nebula.mat.GetFloat("_NebulaIntensity"), 5);
         Assert.Equal(3f, nebula.mat.GetFloat("_IrruptionScale"));
 
+        // Between 56 and 58 s they move on from the previous frame's values and settle on the
+        // steeper ones within about a second.
+        float irruption = nebula.mat.GetFloat("_IrruptionIntensity"), nebulaIntensity = nebula.mat.GetFloat("_NebulaIntensity");
         source.time = 57f;
         Host.Frame(0.1f);
         amp = MusicController.Amps[^1];
-        Assert.Equal(Mathf.Lerp(1f + amp * 3, 0.5f + amp * 6, 0.1f / 0.3f), nebula.mat.GetFloat("_IrruptionIntensity"), 5);
-        Assert.Equal(Mathf.Lerp(-0.2f + amp * 3, -0.8f + amp * 10, 0.1f / 0.3f), nebula.mat.GetFloat("_NebulaIntensity"), 5);
+        Assert.Equal(Mathf.Lerp(irruption, 0.5f + amp * 6, 0.1f / 0.3f), nebula.mat.GetFloat("_IrruptionIntensity"), 5);
+        Assert.Equal(Mathf.Lerp(nebulaIntensity, -0.8f + amp * 10, 0.1f / 0.3f), nebula.mat.GetFloat("_NebulaIntensity"), 5);
+        Host.Run(0.8f, 0.1f);
+        Assert.Equal(0.5f + amp * 6, nebula.mat.GetFloat("_IrruptionIntensity"), 1);
+        Assert.Equal(-0.8f + amp * 10, nebula.mat.GetFloat("_NebulaIntensity"), 1);
     }
 
     [Fact]

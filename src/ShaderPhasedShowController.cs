@@ -118,7 +118,9 @@ public class ShaderPhasedShowController : MonoBehaviour
     {
         if (showRoutine != null)
         {
-            StopCoroutine(showRoutine);
+            // All of this component's coroutines are the show's: the outer routine and the
+            // burst's tweens started through WhenAll and Wrap all stop here.
+            StopAllCoroutines();
             showRoutine = null;
         }
     }

@@ -148,14 +148,13 @@ public class ShaderTests : SceneTest
     }
 
     [Fact]
-    public void Stopping_the_show_starts_no_further_burst_and_a_wrong_material_slot_is_never_ready()
+    public void Stopping_the_show_stops_its_tweens_at_once_and_a_wrong_material_slot_is_never_ready()
     {
-        var show = Stage(new Material(Shader.Find("Show/Fancy")));
+        var show = Stage(new Material(Shader.Find("Show/Fancy")), s => SetField(s, "seed", 7));
         var material = show.GetComponent<Renderer>().sharedMaterial;
         show.PlayPhasedShow();
         Host.Run(1f);
         show.StopShow();
-        Host.Run(4f);
         float[] stopped = Values(material);
         Host.Run(4f);
         Assert.Equal(stopped, Values(material));

@@ -12,9 +12,11 @@ public class MeshCombineUtility
     }
 
     /// <summary>
-    /// The result holds every instance's vertices moved by its transform, its normals turned by it,
-    /// its uvs, and the triangles of its subMeshIndex offset into the combined vertex list. Unity
-    /// meshes have no strip topology, so the result is a triangle list whatever generateStrips says.
+    /// The result holds every instance's vertices moved by its transform, its normals turned by the
+    /// transform's inverse transpose (right under non-uniform scale), its uvs, and the triangles of
+    /// its subMeshIndex offset into the combined vertex list. A mesh without normals or uvs adds
+    /// zeros, so both lists stay in line with the vertices. Unity meshes have no strip topology, so
+    /// the result is a triangle list whatever generateStrips says.
     /// </summary>
     public static Mesh Combine(MeshInstance[] combines, bool generateStrips)
     {
@@ -26,11 +28,15 @@ public class MeshCombineUtility
         foreach (MeshInstance combine in combines)
         {
             int offset = vertices.Count;
-            foreach (Vector3 v in combine.mesh.vertices)
-                vertices.Add(combine.transform.MultiplyPoint(v));
-            foreach (Vector3 n in combine.mesh.normals)
-                normals.Add(combine.transform.MultiplyVector(n).normalized);
-            uvs.AddRange(combine.mesh.uv);
+            Matrix4x4 normalMatrix = combine.transform.inverse.transpose;
+            Vector3[] meshVertices = combine.mesh.vertices, meshNormals = combine.mesh.normals;
+            Vector2[] meshUvs = combine.mesh.uv;
+            for (int i = 0; i < meshVertices.Length; i++)
+            {
+                vertices.Add(combine.transform.MultiplyPoint(meshVertices[i]));
+                normals.Add(i < meshNormals.Length ? normalMatrix.MultiplyVector(meshNormals[i]).normalized : Vector3.zero);
+                uvs.Add(i < meshUvs.Length ? meshUvs[i] : Vector2.zero);
+            }
             foreach (int index in combine.mesh.GetTriangles(combine.subMeshIndex))
                 triangles.Add(index + offset);
         }

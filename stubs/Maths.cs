@@ -187,6 +187,47 @@ namespace UnityEngine
             return new Matrix4x4(p);
         }
 
+        public Matrix4x4 transpose
+        {
+            get
+            {
+                var p = new float[16];
+                for (int i = 0; i < 4; i++)
+                    for (int j = 0; j < 4; j++) p[i * 4 + j] = this[j, i];
+                return new Matrix4x4(p);
+            }
+        }
+
+        /// Gauss-Jordan elimination with partial pivoting; a singular matrix gives the zero matrix.
+        public Matrix4x4 inverse
+        {
+            get
+            {
+                var a = new double[4, 8];
+                for (int i = 0; i < 4; i++)
+                    for (int j = 0; j < 4; j++) { a[i, j] = this[i, j]; a[i, j + 4] = i == j ? 1 : 0; }
+                for (int c = 0; c < 4; c++)
+                {
+                    int pivot = c;
+                    for (int r = c + 1; r < 4; r++) if (Math.Abs(a[r, c]) > Math.Abs(a[pivot, c])) pivot = r;
+                    if (Math.Abs(a[pivot, c]) < 1e-12) return new Matrix4x4(new float[16]);
+                    for (int j = 0; j < 8; j++) (a[c, j], a[pivot, j]) = (a[pivot, j], a[c, j]);
+                    double d = a[c, c];
+                    for (int j = 0; j < 8; j++) a[c, j] /= d;
+                    for (int r = 0; r < 4; r++)
+                    {
+                        if (r == c) continue;
+                        double f = a[r, c];
+                        for (int j = 0; j < 8; j++) a[r, j] -= f * a[c, j];
+                    }
+                }
+                var inv = new float[16];
+                for (int i = 0; i < 4; i++)
+                    for (int j = 0; j < 4; j++) inv[i * 4 + j] = (float)a[i, j + 4];
+                return new Matrix4x4(inv);
+            }
+        }
+
         public Vector3 MultiplyPoint3x4(Vector3 v) => MultiplyVector(v) + new Vector3(this[0, 3], this[1, 3], this[2, 3]);
 
         public Vector3 MultiplyPoint(Vector3 v)

@@ -41,6 +41,30 @@ public class MeshTests : SceneTest
     }
 
     [Fact]
+    public void Combined_normals_follow_a_non_uniform_scale_and_every_list_keeps_in_line_with_the_vertices()
+    {
+        var root = new GameObject("Debris");
+        var material = new Material(Shader.Find("Standard"));
+        var bare = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up } };
+        bare.SetTriangles(new[] { 0, 1, 2 }, 0);
+        Child(root.transform, Vector3.zero, bare, material);
+        var tilted = Quad(new[] { 0, 1, 2 });
+        tilted.normals = Enumerable.Repeat(new Vector3(1, 0, 1).normalized, 4).ToArray();
+        var stretched = Child(root.transform, Vector3.zero, tilted, material);
+        stretched.transform.localScale = new Vector3(3, 1, 1);
+        stretched.transform.localRotation = Quaternion.Euler(0, 0, 90);
+        root.AddComponent<CombineChildren>();
+
+        Host.Frame(1f / 30f);
+
+        var mesh = root.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(7, mesh.normals.Length);
+        Assert.Equal(7, mesh.uv.Length);
+        Near(new Vector3(0, 1, 3).normalized, mesh.normals[3]);
+        Assert.Equal(new Vector2(1, 0), mesh.uv[4]);
+    }
+
+    [Fact]
     public void Two_materials_give_two_combined_children()
     {
         var root = new GameObject("Debris");

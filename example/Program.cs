@@ -38,13 +38,14 @@ public static class Program
         mainCamera.tag = "MainCamera";
         mainCamera.transform.position = new Vector3(0, 2, -12);
         mainCamera.AddComponent<Camera>();
-        CameraOrbit orbit = mainCamera.AddComponent<CameraOrbit>();
 
         Volume volume = Make("Global Volume").AddComponent<Volume>();
         volume.profile = ScriptableObject.CreateInstance<VolumeProfile>();
         volume.profile.Add<LensDistortion>();
 
+        // The intro's virtual camera orbits MAtom; the Main Camera is left to the implode/explode.
         GameObject firstcam = VirtualCamera("CM Intro", null, true);
+        CameraOrbit orbit = firstcam.AddComponent<CameraOrbit>();
         GameObject secondcam = VirtualCamera("CM Beat", null, false);
         secondcam.AddComponent<CameraRoll>();
         GameObject thirdcam = VirtualCamera("CM Tunnel", null, false);

@@ -127,6 +127,15 @@ public class SceneImplodeExplode : MonoBehaviour
         }
     }
 
+    /// A run cut short by destroying the component still gives back what it took over.
+    void OnDestroy()
+    {
+        if (!_isRunning) return;
+        ApplyOverrides(false);
+        RestoreCameraAndBlocks();
+        TeardownFlashVolume();
+    }
+
     public void Trigger()
     {
         // Only one run at a time. _isRunning stays true until the coroutine reaches its final
@@ -218,6 +227,16 @@ public class SceneImplodeExplode : MonoBehaviour
 
             _items.Add(item);
         }
+
+        // Parents come first, so moving a parent never shifts a child that was already placed.
+        _items.Sort((a, b) => Depth(a.t).CompareTo(Depth(b.t)));
+    }
+
+    static int Depth(Transform t)
+    {
+        int depth = 0;
+        for (var cur = t.parent; cur != null; cur = cur.parent) depth++;
+        return depth;
     }
 
     /// <summary>
@@ -228,6 +247,8 @@ public class SceneImplodeExplode : MonoBehaviour
     IEnumerator RunEffect()
     {
         _isRunning = true;
+        // Objects destroyed since they were collected have nothing left to move or restore.
+        _items.RemoveAll(it => it.t == null);
 
         // Basic timing normalization
         float total = Mathf.Max(1e-04f, implodeDuration + holdDuration + explodeDuration + settleDuration);
@@ -407,9 +428,12 @@ public class SceneImplodeExplode : MonoBehaviour
         }
         else
         {
-            // If no settle, just restore emission now
+            // If no settle, the items go back to their start and their emission is restored now
             for (int i = 0; i < _items.Count; i++)
+            {
+                if (!_items[i].scaleOnly) _items[i].t.position = _items[i].startPos;
                 RestoreEmission(_items[i]);
+            }
 
             UpdateCameraReturn(1f);
         }
@@ -465,13 +489,14 @@ public class SceneImplodeExplode : MonoBehaviour
 
     /// <summary>
     /// This must be called with true before false. The saved-state arrays are filled only on the
-    /// true pass, and the false pass writes them back.
+    /// true pass, and the false pass writes them back in reverse item order, so a component that
+    /// a parent's item and its child's item both hold ends with the state saved first.
     /// </summary>
     void ApplyOverrides(bool enableOverrides)
     {
-        for (int i = 0; i < _items.Count; i++)
+        for (int n = 0; n < _items.Count; n++)
         {
-            var it = _items[i];
+            var it = _items[enableOverrides ? n : _items.Count - 1 - n];
 
             if (overrideAnimators)
             {
@@ -479,6 +504,7 @@ public class SceneImplodeExplode : MonoBehaviour
                 // skipped. This applies to items collected while this override was off.
                 for (int j = 0; j < it.animators?.Length; j++)
                 {
+                    if (it.animators[j] == null) continue;
                     if (enableOverrides)
                     {
                         it.animatorEnabled[j] = it.animators[j].enabled;
@@ -491,6 +517,7 @@ public class SceneImplodeExplode : MonoBehaviour
                 }
                 for (int j = 0; j < it.animations?.Length; j++)
                 {
+                    if (it.animations[j] == null) continue;
                     if (enableOverrides)
                     {
                         it.animationEnabled[j] = it.animations[j].enabled;

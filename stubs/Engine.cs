@@ -163,10 +163,20 @@ namespace UnityEngine
 
         public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
 
+        /// 16-bit indices reach vertex 65535 at most.
+        public UnityEngine.Rendering.IndexFormat indexFormat;
+
+        /// Under 16-bit indices a list that names a higher vertex is refused with an error.
         public void SetTriangles(IEnumerable<int> triangles, int submesh)
         {
+            int[] indices = triangles.ToArray();
+            if (indexFormat == UnityEngine.Rendering.IndexFormat.UInt16 && indices.Any(i => i > 65535))
+            {
+                Debug.LogError($"Mesh {name}: an index is past 65535 under 16-bit indices");
+                return;
+            }
             if (submesh >= subMeshCount) subMeshCount = submesh + 1;
-            subMeshes[submesh] = triangles.ToArray();
+            subMeshes[submesh] = indices;
         }
 
         public void SetVertices(List<Vector3> inVertices) { verts.Clear(); verts.AddRange(inVertices); }

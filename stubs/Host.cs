@@ -61,8 +61,13 @@ namespace UnityEngine
             coroutines.RemoveAll(co => co.done || co.owner.destroyed);
             Send(behaviours, "LateUpdate");
 
-            foreach (var obj in pendingDestroys.ToArray()) Object.DestroyImmediate(obj);
-            pendingDestroys.Clear();
+            // A Destroy asked for by an OnDestroy is done in the same pass.
+            while (pendingDestroys.Count > 0)
+            {
+                var batch = pendingDestroys.ToArray();
+                pendingDestroys.Clear();
+                foreach (var obj in batch) Object.DestroyImmediate(obj);
+            }
             keysDown.Clear();
         }
 

@@ -10,6 +10,11 @@ namespace UnityEngine
 {
     public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class Object
     {
         public string name;
@@ -17,6 +22,12 @@ namespace UnityEngine
         internal bool destroyed;
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
+
+        /// A destroyed object's engine data can no longer be read or written, as in Unity.
+        internal void Alive()
+        {
+            if (destroyed) throw new MissingReferenceException($"{this} is destroyed");
+        }
         public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !IsNull(o);

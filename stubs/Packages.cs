@@ -9,6 +9,7 @@ using UnityEngine;
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On }
+    public enum IndexFormat { UInt16, UInt32 }
 
     public abstract class VolumeParameter
     {

@@ -38,8 +38,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => parent == null ? localPosition : parent.localToWorldMatrix.MultiplyPoint3x4(localPosition);
-            set => localPosition = parent == null ? value : parent.worldToLocalMatrix.MultiplyPoint3x4(value);
+            get { Alive(); return parent == null ? localPosition : parent.localToWorldMatrix.MultiplyPoint3x4(localPosition); }
+            set { Alive(); localPosition = parent == null ? value : parent.worldToLocalMatrix.MultiplyPoint3x4(value); }
         }
 
         public Quaternion rotation

@@ -59,6 +59,41 @@ public class ImplodeTests : SceneTest
     }
 
     [Fact]
+    public void Shared_overrides_come_back_a_destroyed_object_is_skipped_and_a_run_cut_short_gives_back_what_it_took()
+    {
+        var camera = Spawn<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0, 0, -10); });
+        var crate = Spawn<MeshRenderer>("Crate", r => r.transform.position = new Vector3(4, 0, 0));
+        var lid = Spawn<MeshRenderer>("Lid", r => r.transform.localPosition = Vector3.up, crate.transform);
+        var animator = lid.gameObject.AddComponent<Animator>();
+        var body = lid.gameObject.AddComponent<Rigidbody>();
+        var debris = Spawn<MeshRenderer>("Debris", r => r.transform.position = new Vector3(-3, 0, 0));
+        var effect = Spawn<SceneImplodeExplode>("Effect", e => e.settleDuration = 0f);
+        Host.Frame(0.05f);
+        Object.Destroy(debris.gameObject);
+        Host.Frame(0.05f);
+
+        // Both items hold the lid's Animator and Rigidbody; with no settle they still end at the start.
+        effect.Trigger();
+        Host.Run(3f, 0.05f);
+        Assert.DoesNotContain(logs, l => l.StartsWith("Exception"));
+        Near(new Vector3(4, 0, 0), crate.transform.position);
+        Near(new Vector3(4, 1, 0), lid.transform.position);
+        Assert.True(animator.enabled);
+        Assert.False(body.isKinematic);
+        Assert.Empty(Object.FindObjectsOfType<Volume>());
+
+        effect.triggerNow = true;
+        Host.Run(0.5f, 0.05f);
+        Assert.False(effect.triggerNow || animator.enabled);
+        Object.Destroy(effect.gameObject);
+        Host.Frame(0.05f);
+        Assert.True(animator.enabled);
+        Assert.Equal(RigidbodyConstraints.None, body.constraints);
+        Assert.Empty(Object.FindObjectsOfType<Volume>());
+        Near(new Vector3(0, 0, -10), camera.transform.position);
+    }
+
+    [Fact]
     public void Only_enabled_renderers_outside_the_focal_point_and_excluded_layers_are_moved()
     {
         var focal = new GameObject("Focal");

@@ -141,7 +141,9 @@ public class AudioTimelineConductor : MonoBehaviour
         {
             var e = _events[i];
 
-            if (e.fired && e.once) continue;
+            // The windows of two frames overlap by twice eventEpsilon, so a repeating event that
+            // fired last frame and is still inside this frame's window waits for the next pass.
+            if (e.fired && (e.once || e.time > _prevTime - eventEpsilon)) continue;
 
             bool forward = (e.time > _prevTime - eventEpsilon) && (e.time <= songTime + eventEpsilon);
             // After a loop, catches events between the old position and the clip end as well as
@@ -170,14 +172,15 @@ public class AudioTimelineConductor : MonoBehaviour
 
             double tEnd = tw.start + tw.duration;
 
-            // After a wrap, a tween whose window the playhead crossed gets a final value.
-            if (songTime >= tw.start && songTime <= tEnd
-                || (wrapped && (songTime <= tEnd || _prevTime >= tw.start)))
+            // After a wrap, a tween that was running when the playhead left gets its final value;
+            // tweens the playhead did not cross keep theirs.
+            bool runningAtWrap = wrapped && _prevTime >= tw.start && _prevTime <= tEnd;
+            if (songTime >= tw.start && songTime <= tEnd || runningAtWrap)
             {
                 // Start/continue tween
                 tw.started = true;
                 float u = Mathf.Clamp01((float)((songTime - tw.start) / tw.duration));
-                float v = tw.curve.Evaluate(u);
+                float v = tw.curve.Evaluate(runningAtWrap ? 1f : u);
                 try { tw.onValue?.Invoke(v); } catch (Exception ex) { Debug.LogException(ex); }
 
                 if (u >= 1f) tw.completed = true;

@@ -20,9 +20,12 @@ public class ConductorTests : SceneTest
         var fired = new List<float>();
         conductor.AddEvent(1.0, () => fired.Add(source.time));
         conductor.AddEvent(0.5, () => fired.Add(-source.time));
+        int repeats = 0;
+        conductor.AddEvent(1.5, () => repeats++, once: false);
 
         Host.Run(2f);
         Assert.Equal(2, fired.Count);
+        Assert.Equal(1, repeats);
         Assert.InRange(-fired[0], 0.48f, 0.54f);
         Assert.InRange(fired[1], 0.98f, 1.04f);
 
@@ -63,6 +66,18 @@ public class ConductorTests : SceneTest
         conductor.ResetFlags();
         skipped = -1f;
         Host.Frame(1f / 30f);
+        Assert.Equal(1f, skipped);
+
+        // A loop from inside a tween's window ends it; the tweens the loop did not cross keep their values.
+        float late = -1f;
+        conductor.AddTween(19.5, 0.4, null, v => late = v);
+        source.time = 19.7f;
+        Host.Frame(1f / 30f);
+        Assert.InRange(late, 0.4f, 0.7f);
+        source.time = 0.1f;
+        Host.Frame(1f / 30f);
+        Assert.Equal(1f, late);
+        Assert.Equal(1f, values[^1]);
         Assert.Equal(1f, skipped);
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Rendering;
 using UnityEngine.Splines;
 
 [ExecuteAlways]
@@ -144,6 +145,8 @@ public class SplineTube : MonoBehaviour
         }
 
         mesh.Clear();
+        // 16-bit indices reach vertex 65535 at most, so a larger tube takes 32-bit ones.
+        mesh.indexFormat = verts.Count > 65535 ? IndexFormat.UInt32 : IndexFormat.UInt16;
         mesh.SetVertices(verts);
         mesh.SetNormals(normals);
         mesh.SetUVs(0, uvs);

@@ -107,6 +107,12 @@ public class MeshTests : SceneTest
         Assert.Equal(5 * 8 + 2, mesh.vertexCount);
         Near(new Vector3(0, 0, 10), mesh.vertices[^1]);
         Assert.Equal((4 * 8 * 6) + 2 * 8 * 3, mesh.triangles.Length);
+
+        // Past 65535 vertices every index still reaches its vertex.
+        tube.pathSegments = 1100;
+        tube.radialSegments = 64;
+        tube.Rebuild();
+        Assert.Equal(mesh.vertexCount - 1, mesh.triangles.Max());
     }
 
     [Fact]

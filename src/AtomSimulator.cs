@@ -44,17 +44,13 @@ public class AtomSimulator : MonoBehaviour
     private List<LineRenderer> entanglementLines = new List<LineRenderer>();
 
     private float heartbeatTime;
+    private bool entanglementChecked;
     public bool oneShell;
 
     void Start()
     {
         CreateNucleus();
         CreateElectrons();
-
-        if (entangledAtom != null && showEntanglementTrails)
-        {
-            CreateEntanglementTrails();
-        }
     }
 
     void Update()
@@ -68,6 +64,9 @@ public class AtomSimulator : MonoBehaviour
 
         if (showEntanglementTrails && entangledAtom != null)
         {
+            // The lines are made on the first frame, when the paired atom's Start has built its
+            // electrons too, whichever atom started first.
+            if (!entanglementChecked) { entanglementChecked = true; CreateEntanglementTrails(); }
             UpdateEntanglementTrails();
         }
     }
@@ -190,9 +189,7 @@ public class AtomSimulator : MonoBehaviour
 
     void CreateEntanglementTrails()
     {
-        // Lines pair electrons by index, so both atoms need the same electron count; the paired
-        // atom must have finished its Start, otherwise its list is still empty and the counts
-        // differ.
+        // Lines pair electrons by index, so both atoms need the same electron count.
         if (entangledAtom == null || electrons.Count != entangledAtom.electrons.Count)
         {
             Debug.LogWarning("Entanglement failed: atom not assigned or unequal electron counts.");

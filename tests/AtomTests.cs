@@ -68,6 +68,8 @@ public class AtomTests : SceneTest
         var first = Atom("MAtom", 3);
         var second = Atom("FAtom", 3, a => { a.transform.position = new Vector3(-2, 0, 0); a.entangledAtom = first; });
         var odd = Atom("Odd", 4, a => a.entangledAtom = first);
+        // An atom paired with one that starts after it gets its lines too.
+        first.entangledAtom = second;
         Host.Frame(0.1f);
         Host.Frame(0.1f);
 
@@ -80,6 +82,7 @@ public class AtomTests : SceneTest
             Near(mine[i].position, lines[i].GetPosition(0));
             Near(theirs[i].position, lines[i].GetPosition(1));
         }
+        Assert.Equal(3, first.GetComponentsInChildren<LineRenderer>().Length);
         Assert.Empty(odd.GetComponentsInChildren<LineRenderer>());
         Assert.Contains("Warning: Entanglement failed: atom not assigned or unequal electron counts.", logs);
     }

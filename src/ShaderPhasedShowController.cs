@@ -64,12 +64,13 @@ public class ShaderPhasedShowController : MonoBehaviour
         var mats = targetRenderer.sharedMaterials;
         if (materialIndex < 0 || materialIndex >= mats.Length) return;
 
-        // Create an instance and sandbox per-object property tweaks
-        var materials = targetRenderer.materials;
+        // Create an instance and sandbox per-object property tweaks; the other slots keep their
+        // shared materials, so the only copy made is the one destroyed in OnDestroy
+        var materials = mats;
         var source = mats[materialIndex];
         var instance = new Material(source);
         materials[materialIndex] = instance;
-        targetRenderer.materials = materials;
+        targetRenderer.sharedMaterials = materials;
         runtimeMaterial = instance;
 
         // Apply defaults

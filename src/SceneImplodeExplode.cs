@@ -431,8 +431,9 @@ public class SceneImplodeExplode : MonoBehaviour
             // If no settle, the items go back to their start and their emission is restored now
             for (int i = 0; i < _items.Count; i++)
             {
-                if (!_items[i].scaleOnly) _items[i].t.position = _items[i].startPos;
-                RestoreEmission(_items[i]);
+                var it = _items[i];
+                if (!it.scaleOnly) it.t.position = it.startPos;
+                RestoreEmission(it);
             }
 
             UpdateCameraReturn(1f);

@@ -28,6 +28,7 @@ namespace UnityEngine
         {
             if (destroyed) throw new MissingReferenceException($"{this} is destroyed");
         }
+
         public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !IsNull(o);

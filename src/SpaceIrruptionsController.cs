@@ -48,14 +48,14 @@ public class SpaceIrruptionsController : MonoBehaviour
         // is clamped to 1 on long frames.
         if (MusicController.GetTime() > 56 && MusicController.GetTime() < 58)
         {
-            float debugIrrup = Mathf.Clamp(0.5f + MusicController.I.GetCurrentAmp() * 6, 0, 5);
+            float targetIntensity = Mathf.Clamp(0.5f + MusicController.I.GetCurrentAmp() * 6, 0, 5);
 
 
 
-            float debugNirrup = Mathf.Clamp(-0.8f + MusicController.I.GetCurrentAmp() * 10, 0, 5);
-            intensity = Mathf.Lerp(intensity, debugIrrup, Time.deltaTime / 0.3f);
+            float targetNintensity = Mathf.Clamp(-0.8f + MusicController.I.GetCurrentAmp() * 10, 0, 5);
+            intensity = Mathf.Lerp(intensity, targetIntensity, Time.deltaTime / 0.3f);
 
-            nintensity = Mathf.Lerp(nintensity, debugNirrup, Time.deltaTime / 0.3f);
+            nintensity = Mathf.Lerp(nintensity, targetNintensity, Time.deltaTime / 0.3f);
         }
         else
         {

@@ -61,7 +61,7 @@ public class AudioTimelineConductor : MonoBehaviour
         {
             start = startSeconds,
             duration = Math.Max(0.0001, durationSeconds),
-            curve = curve ?? AnimationCurve.Linear(0, 0, 1, 1),
+            curve = curve ?? LinearCurve,
             onValue = onValue
         });
         _tweens.Sort((a, b) => a.start.CompareTo(b.start));
@@ -204,6 +204,6 @@ public class AudioTimelineConductor : MonoBehaviour
         if (!audioSource || !audioSource.clip) return 0.0;
         // timeSamples is converted to seconds with the clip's sample rate; this stays exact where
         // time in float seconds would drift.
-        return (double)audioSource.timeSamples / (double)audioSource.clip.frequency;
+        return (double)audioSource.timeSamples / audioSource.clip.frequency;
     }
 }

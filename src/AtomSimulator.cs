@@ -101,7 +101,7 @@ public class AtomSimulator : MonoBehaviour
 
         int shellCount = oneShell ? 1 : shellCapacities.Length;
 
-        while (electronsPlaced < totalElectrons && shellsUsed < (shellCount))
+        while (electronsPlaced < totalElectrons && shellsUsed < shellCount)
         {
             int shellIndex = shellsUsed + 1;
 

@@ -734,7 +734,6 @@ public class SceneImplodeExplode : MonoBehaviour
         if (!affectMainCamera || _cam == null) return;
 
         // Slight hold: subtle breathe/roll/look variation
-        float u = Mathf.Clamp01(uHold);
         Vector3 pos = _camTransform.position;
         Quaternion lookAt = Quaternion.LookRotation((focal - pos).normalized, Vector3.up);
         // This is a frame-rate-dependent ease toward the look-at rotation, not a fixed

@@ -66,11 +66,10 @@ public class ShaderPhasedShowController : MonoBehaviour
 
         // Create an instance and sandbox per-object property tweaks; the other slots keep their
         // shared materials, so the only copy made is the one destroyed in OnDestroy
-        var materials = mats;
         var source = mats[materialIndex];
         var instance = new Material(source);
-        materials[materialIndex] = instance;
-        targetRenderer.sharedMaterials = materials;
+        mats[materialIndex] = instance;
+        targetRenderer.sharedMaterials = mats;
         runtimeMaterial = instance;
 
         // Apply defaults
